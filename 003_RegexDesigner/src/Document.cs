@@ -1,0 +1,263 @@
+using System;
+using System.Xml;
+using System.Collections;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Reflection;
+using System.IO;
+using System.Xml.Serialization;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.ComponentModel;
+using GlueWLib;
+using Microsoft.CSharp;
+using Microsoft.VisualBasic;
+
+namespace RegexDesigner
+{
+	/// <summary>
+	/// RED ファイルのルートの Element。
+	/// </summary>
+	[XmlRoot("document")]
+	public class Document : ParentElement
+	{
+		/// <summary>
+		/// Assemblies referenced by every generated compile unit.
+		/// </summary>
+		public static string[] DllsToAdd = new string[] {"System.dll"};
+
+		private static string[] ImportNamespaces = new string[0];
+
+		/// <summary>
+		/// GlueWLib must be bound before any Document is used, since code generation reads its
+		/// product version.
+		/// </summary>
+		static Document()
+		{
+			Options.InitializeGlueWLib();
+		}
+
+		/// <summary>
+		/// ファイルをうまく XML に保存できるように、ルートの Element には EndOfChildMarkerElement の子供がくっつきます。
+		/// </summary>
+		public Document(bool fAddMarker)
+		{
+			// Deserialization calls OnAfterDeserialized itself, so only a fresh document needs it
+			// here to get its end marker.
+			if (fAddMarker)
+			{
+				OnAfterDeserialized();
+			}
+		}
+
+		public Document() : this(false)
+		{
+		}
+
+		public override string ToString()
+		{
+			return "ファイル";
+		}
+
+		/// <summary>
+		/// Namespace
+		/// </summary>
+		[XmlAttribute("namespace"), Description("コードを生成した時の Namespace を指定します。Visual Studio.NET のカスタム ツールで使用する場合には無視されます。")]
+		public string Namespace
+		{
+			get {return _namespace;}
+			set {SetIdentifierProperty("Namespace", ref _namespace, value);}
+		}
+		private string _namespace;
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// Base handling runs first, then external listeners see the change.
+		/// </summary>
+		protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged (sender, e);
+
+			if (PropertyChanged != null)
+			{
+				PropertyChanged(sender, e);
+			}
+		}
+
+		#region Load, Save, Generate
+
+		public static Document Load(string path)
+		{
+			using (StreamReader reader = new StreamReader(path, Encoding.UTF8))
+			{
+				return Document.Load(reader);
+			}
+		}
+
+		public static Document LoadString(string content)
+		{
+			using (StringReader reader = new StringReader(content))
+			{
+				return Document.Load(reader);
+			}
+		}
+		
+		private static Document Load(TextReader reader)
+		{
+			XmlSerializer serializer = CreateSerializer(typeof(Document));
+
+			return (Document)Deserialize(serializer, reader);
+		}
+		
+		public void Save(string path)
+		{
+			// The XML is serialized fully in memory first, so a serialization failure does not
+			// truncate the existing file.
+			using (StringWriter strWriter = new StringWriter())
+			{
+				XmlSerializer serializer = CreateSerializer(typeof(Document));
+				this.Serialize(serializer, strWriter);
+
+				using (StreamWriter filewriter = new StreamWriter(path, false, Encoding.UTF8))
+				{
+					filewriter.Write(strWriter.GetStringBuilder().ToString());;
+				}
+			}
+		}
+
+		public void Generate(string outputFileName)
+		{
+			CodeDomProvider provider = null;
+
+			string ext = Path.GetExtension(outputFileName);
+			// The extension picks the output: .cs or .vb source, or .dll compiled directly;
+			// anything else throws.
+			switch (ext.ToLower())
+			{
+				case ".cs":
+					provider = new CSharpCodeProvider();
+					break;
+				case ".vb":
+					provider = new VBCodeProvider();
+					break;
+				case ".dll":
+					this.CompileToAssembly(null, outputFileName);
+					return;
+				default:
+					throw new ArgumentException(string.Format("拡張子 {0} のコードを生成することはできません", ext), "outputFileName");
+			}
+
+			using (StreamWriter writer = new StreamWriter(outputFileName, false, Encoding.UTF8))
+			{
+				Generate(writer, provider, null);
+			}
+		}
+
+		/// <summary>
+		/// The returned writer is flushed and its MemoryStream left at the end; the caller must
+		/// rewind it before reading.
+		/// </summary>
+		public StreamWriter Generate(CodeDomProvider codeProvider, string namespaceName)
+		{
+			StreamWriter writer = new StreamWriter(new MemoryStream(), Encoding.UTF8);
+
+			this.Generate(writer, codeProvider, namespaceName);
+			writer.Flush();
+
+			return writer;
+		}
+
+		public void Generate(TextWriter writer, CodeDomProvider codeProvider, string namespaceName)
+		{
+			// Create a a code compile unit to contain the 
+			// CodeDom graph.
+			CodeCompileUnit compileUnit = new CodeCompileUnit();
+			// An empty or null argument falls back to the document's Namespace, and throws if that
+			// is empty too.
+			namespaceName = CheckNamespace(namespaceName);
+			CodeNamespace codeNamespace = new CodeNamespace(namespaceName);
+
+			codeNamespace.Comments.Add(new CodeCommentStatement(""));
+			codeNamespace.Comments.Add(new CodeCommentStatement("This code was generated by Regex Designer RED <http://www.regexvendor.example>"));
+			codeNamespace.Comments.Add(new CodeCommentStatement("RED Version: " + GlueWLib.Application2.ProductVersion.ToString()));
+			codeNamespace.Comments.Add(new CodeCommentStatement(""));
+
+			compileUnit.Namespaces.Add(codeNamespace);
+			compileUnit.ReferencedAssemblies.AddRange(DllsToAdd);
+			ICodeGenerator gen = codeProvider.CreateGenerator();
+
+			// Build the objects in the CodeDom graph.
+			BuildCodeGraph(codeNamespace);
+
+			// コードを生成
+			gen.GenerateCodeFromCompileUnit(compileUnit, writer, null);
+		}
+
+		private void BuildCodeGraph(CodeNamespace codeNamespace)
+		{
+			foreach(string namespaceName in ImportNamespaces)
+			{
+				codeNamespace.Imports.Add(new CodeNamespaceImport(namespaceName));
+			}
+
+			// The marker child is skipped; every other root child is assumed to be a Pattern, and
+			// the cast throws otherwise.
+			foreach (Element element in this.Children)
+			{
+				if (! (element is EndOfChildMarkerElement))
+				{
+					codeNamespace.Types.Add(((Pattern)element).CreateClass());
+				}
+			}
+		}
+		#endregion
+
+		#region CompileToAssembly
+
+		public void CompileToAssembly(string namespaceName, string path)
+		{
+			AssemblyName name = new AssemblyName();
+			name.CodeBase = path;
+			name.Name = System.IO.Path.GetFileNameWithoutExtension(path);
+
+			CompileToAssembly(namespaceName, name);
+		}
+
+		public void CompileToAssembly(string namespaceName, AssemblyName assemblyname)
+		{
+			namespaceName = CheckNamespace(namespaceName);
+
+			System.Collections.ArrayList infoarray = new System.Collections.ArrayList();
+			// Same rule as BuildCodeGraph: all non-marker root children must be Patterns.
+			foreach (Element element in this.Children)
+			{
+				if (! (element is EndOfChildMarkerElement))
+				{
+					infoarray.Add(((Pattern)element).CreateRegexCompilationInfo(namespaceName));
+				}
+			}
+
+			Regex.CompileToAssembly((RegexCompilationInfo[])infoarray.ToArray(typeof(RegexCompilationInfo)), assemblyname);
+		}
+		#endregion
+
+		/// <summary>
+		/// Precedence: explicit argument, then Namespace property; both empty throws
+		/// ArgumentNullException.
+		/// </summary>
+		private string CheckNamespace (string namespaceName)
+		{
+			if (namespaceName == null || namespaceName.Length == 0)
+			{
+				namespaceName = this.Namespace;
+				if (namespaceName == null || namespaceName.Length == 0)
+				{
+					throw new ArgumentNullException ("Namespace", "Visutal Studio.NET のカスタム ツールで使わない場合には、ファイルの Namespace を設定してください。");
+				}
+			}
+			return namespaceName;
+		}
+
+	}
+}

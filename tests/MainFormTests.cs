@@ -75,6 +75,44 @@ namespace Tests
 				if (Elements.Items[i].ToString().Trim() == text) Elements.SetSelected(i, true);
 		}
 
+
+		Action<Form> ChooseFile(string dialog, string path)
+		{
+			return f =>
+			{
+				FileDialog dlg = Modal.Get<FileDialog>(form, dialog);
+				Modal.Get<ComboBox>(dlg, "fileNameComboBox").Text = path;
+				Modal.Click(dlg, "openSaveButton");
+			};
+		}
+
+		/// <summary>Raises the Edit menu's Popup, which sets which of its items are enabled.</summary>
+		void EditPopup()
+		{
+			MethodInfo raise = typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance);
+			raise.Invoke(Modal.Get<MenuItem>(form, "menuItem2"), new object[] {EventArgs.Empty});
+		}
+
+		bool Enabled(string item) => Modal.Get<MenuItem>(form, item).Enabled;
+
+		static string TempPath(string name) => Path.Combine(Path.GetTempPath(), "redtests-" + name);
+
+		static Action<Form> EditTest(string text, string button)
+		{
+			return dlg =>
+			{
+				Modal.Get<TextBox>(dlg, "txtText").Text = text;
+				if (button != null) Modal.Click(dlg, button);
+				Modal.Click(dlg, "bOK");
+			};
+		}
+
+		void OpenTestRow(int row, params Action<Form>[] answers)
+		{
+			foreach (ListViewItem item in Tests.Items) item.Selected = item.Index == row;
+			DoubleClick(Tests, answers);
+		}
+
 		/// <summary>A document holding pattern Digits with one string element "\d".</summary>
 		Pattern AddDigits()
 		{
@@ -126,6 +164,169 @@ namespace Tests
 			Assert.IsInstanceOf(type, Elements.SelectedItem);
 			Assert.AreSame(Elements.SelectedItem, p.Children[0]);
 			Assert.AreSame(first, p.Children[1]);
+		}
+
+		[Test]
+		public void TestCaseRunsAndItsIconFollowsTheExpectedResult()
+		{
+			AddDigits();
+			int add = Tests.Items.Count - 1;
+			OpenTestRow(add, dlg => Modal.Click(dlg, "bCancel"));
+			Assert.AreEqual(1, Tests.Items.Count, "a cancelled new test case is removed");
+			OpenTestRow(add, dlg =>
+			{
+				TextBox text = Modal.Get<TextBox>(dlg, "txtText");
+				text.Text = "a1b22";
+				Modal.Click(dlg, "bRun");
+				TreeView tree = Modal.Get<TreeView>(dlg, "tree");
+				Assert.AreEqual(3, tree.Nodes.Count);
+				Assert.AreEqual("一致", tree.Nodes[1].Text);
+				tree.SelectedNode = tree.Nodes[1].Nodes[0];
+				Assert.AreEqual("グループ 0: \"2\" (位置 3 長さ 1)", tree.SelectedNode.Text);
+				Assert.AreEqual(3, text.SelectionStart);
+				Assert.AreEqual(1, text.SelectionLength);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual(0, Tests.Items[0].ImageIndex, "no expected result");
+			OpenTestRow(0, dlg =>
+			{
+				Modal.Click(dlg, "bExpected");
+				StringAssert.Contains("一致しました", Modal.Get<Label>(dlg, "lResult").Text);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual(2, Tests.Items[0].ImageIndex, "passed");
+			OpenTestRow(0, EditTest("a1", null));
+			Assert.AreEqual(1, Tests.Items[0].ImageIndex, "failed");
+			Assert.AreEqual("a1", Tests.Items[0].Text);
+		}
+
+		[Test]
+		public void CopyRegexShowsAndCopiesThePatternsRegex()
+		{
+			AddDigits();
+			Menu("menuItemCopyRegex", dlg =>
+			{
+				Assert.AreEqual(@"\d", Modal.Get<TextBox>(dlg, "txtRegex").Text);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual(@"\d", Clipboard.GetText());
+		}
+
+		[Test]
+		public void SaveAndOpenRoundTripTheDocument()
+		{
+			Pattern p = AddDigits();
+			SelectRow("要素の追加...");
+			Menu("menuItemNewElement", NewElement("chkAnyChar"));
+			((AnyCharElement)p.Children[1]).Repeat = "+";
+			p.Options = "IgnoreCase, Multiline";
+			p.Summary = "数字";
+			Doc.Namespace = "Sample";
+			OpenTestRow(0, EditTest("x12", "bExpected"));
+			string path = TempPath("roundtrip.red");
+			File.Delete(path);
+			Menu("menuItemFileSave", ChooseFile("saveFileDialog", path));
+			Assert.AreEqual("redtests-roundtrip - 正規表現デザイナ RED", form.Text);
+			Menu("menuItemFileNew");
+			Menu("menuItemFileOpen", ChooseFile("openFileDialog", path));
+			Pattern q = (Pattern)Doc.Children[0];
+			Assert.AreNotSame(p, q);
+			Assert.AreEqual("Sample", Doc.Namespace);
+			Assert.AreEqual("IgnoreCase, Multiline", q.Options);
+			Assert.AreEqual("数字", q.Summary);
+			Assert.AreEqual(@"\d.+", q.GetRegexString(RegexVersion.Clr1));
+			SelectRow("パターン : Digits");
+			Assert.AreEqual(2, Tests.Items[0].ImageIndex, "the expected result came back");
+			File.Delete(path);
+		}
+
+		[Test]
+		public void UnsavedChangesAskBeforeNewOpenAndClose()
+		{
+			AddDigits();
+			Menu("menuItemFileNew", Modal.Answer(DialogResult.Cancel, messages));
+			StringAssert.Contains("名前なし は変更されています", (string)messages[1]);
+			Assert.AreEqual(1, Doc.Children.Count - 1, "Cancel keeps the document");
+			Menu("menuItemFileOpen", Modal.Answer(DialogResult.Cancel, messages));
+			Assert.AreEqual(1, Doc.Children.Count - 1);
+			Menu("menuItemFileExit", Modal.Answer(DialogResult.Cancel, messages));
+			Assert.IsFalse(form.IsDisposed, "Cancel keeps the window");
+			string path = TempPath("prompt.red");
+			File.Delete(path);
+			Menu("menuItemFileNew", Modal.Answer(DialogResult.Yes, messages), ChooseFile("saveFileDialog", path));
+			Assert.IsTrue(File.Exists(path), "Yes saves");
+			Assert.AreEqual(0, Doc.Children.Count - 1);
+			AddDigits();
+			Menu("menuItemFileNew", Modal.Answer(DialogResult.No, messages));
+			Assert.AreEqual(0, Doc.Children.Count - 1, "No drops the changes");
+			AddDigits();
+			Menu("menuItemFileExit", Modal.Answer(DialogResult.No, messages));
+			Assert.IsTrue(form.IsDisposed, "No closes the window");
+			File.Delete(path);
+		}
+
+		[Test]
+		public void GroupAndUngroupSelectedElements()
+		{
+			Pattern p = AddDigits();
+			SelectRow("要素の追加...");
+			Menu("menuItemNewElement", NewElement("chkAnyChar"));
+			SelectRow("要素の追加...");
+			EditPopup();
+			Assert.IsFalse(Enabled("menuItemMakeGroup"));
+			Elements.SetSelected(Elements.Items.IndexOf(p.Children[0]), true);
+			Elements.SetSelected(Elements.Items.IndexOf(p.Children[1]), true);
+			EditPopup();
+			Assert.IsTrue(Enabled("menuItemMakeGroup"));
+			Assert.IsFalse(Enabled("menuItemUngroup"));
+			Menu("menuItemMakeGroup");
+			Assert.AreEqual(@"(\d.)", p.GetRegexString(RegexVersion.Clr1));
+			Elements.ClearSelected();
+			Elements.SelectedItem = p.Children[0];
+			EditPopup();
+			Assert.IsTrue(Enabled("menuItemUngroup"));
+			Menu("menuItemUngroup");
+			Assert.AreEqual(@"\d.", p.GetRegexString(RegexVersion.Clr1));
+		}
+
+		[Test]
+		public void CutCopyPasteAndDeleteElementsAndTestCases()
+		{
+			Pattern p = AddDigits();
+			form.ActiveControl = Elements;
+			Menu("menuItemCopy");
+			SelectRow("要素の追加...");
+			Menu("menuItemPaste");
+			Assert.AreEqual(@"\d\d", p.GetRegexString(RegexVersion.Clr1));
+			Assert.AreNotSame(p.Children[0], p.Children[1], "a pasted element is a copy");
+			Elements.ClearSelected();
+			Elements.SelectedItem = p.Children[0];
+			Menu("menuItemCut");
+			Assert.AreEqual(@"\d", p.GetRegexString(RegexVersion.Clr1));
+			Elements.ClearSelected();
+			Elements.SelectedItem = p.Children[0];
+			Menu("menuItemDelete");
+			Assert.AreEqual("", p.GetRegexString(RegexVersion.Clr1));
+			SelectRow("要素の追加...");
+			Menu("menuItemPaste");
+			Assert.AreEqual(@"\d", p.GetRegexString(RegexVersion.Clr1), "Delete leaves the clipboard as Cut left it");
+			OpenTestRow(0, EditTest("1", null));
+			form.ActiveControl = Tests;
+			Tests.Items[0].Selected = true;
+			Menu("menuItemDelete");
+			Assert.AreEqual(0, p.TestCases.Count);
+		}
+
+		[Test]
+		public void EditCommandsStayEnabledForAnotherFocusedControl()
+		{
+			// Mono's SendKeys reaches no control under Xvfb, so only the menu's side is seen here.
+			form.ActiveControl = Modal.Get<PropertyGrid>(form, "propertyGrid");
+			EditPopup();
+			Assert.IsTrue(Enabled("menuItemCut") && Enabled("menuItemCopy") && Enabled("menuItemPaste") && Enabled("menuItemDelete"));
+			form.ActiveControl = Elements;
+			EditPopup();
+			Assert.IsFalse(Enabled("menuItemCut"), "the document itself cannot be cut");
 		}
 	}
 }

@@ -908,7 +908,7 @@ namespace RedApp
 			// When focus is in neither list, for example in the property grid, the command is sent
 			// to the focused control as keystrokes. It returns true so the menu items stay
 			// enabled.
-			if (fCut) SendKeys.Send(fCopy ? "{DEL}" : "^X");
+			if (fCut) SendKeys.Send(fCopy ? "^X" : "{DEL}");
 			else if (fCopy) SendKeys.Send("^C");
 			return true;
 		}

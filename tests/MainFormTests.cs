@@ -328,5 +328,73 @@ namespace Tests
 			EditPopup();
 			Assert.IsFalse(Enabled("menuItemCut"), "the document itself cannot be cut");
 		}
+
+		[Test]
+		public void GenerateWritesCodeOrShowsWhyNot()
+		{
+			AddDigits();
+			string cs = TempPath("gen.cs"), vb = TempPath("gen.vb"), dll = TempPath("gen.dll");
+			File.Delete(cs);
+			File.Delete(vb);
+			Menu("menuItemGenerate", ChooseFile("GenerateFileDialog", cs), Modal.Answer(DialogResult.OK, messages));
+			StringAssert.Contains("Namespace", (string)messages[1], "no namespace: the error box says so");
+			Doc.Namespace = "Sample";
+			File.Delete(cs);
+			Menu("menuItemGenerate", ChooseFile("GenerateFileDialog", cs));
+			Menu("menuItemGenerate", ChooseFile("GenerateFileDialog", vb));
+			StringAssert.Contains("namespace Sample", File.ReadAllText(cs));
+			StringAssert.Contains("public class Digits : System.Text.RegularExpressions.Regex", File.ReadAllText(cs));
+			StringAssert.Contains("Public Class Digits", File.ReadAllText(vb));
+			Menu("menuItemGenerate", ChooseFile("GenerateFileDialog", dll), Modal.Answer(DialogResult.OK, messages));
+			StringAssert.StartsWith("コードを生成できませんでした。", (string)messages[2], "Mono cannot compile a regex to an assembly");
+			File.Delete(cs);
+			File.Delete(vb);
+		}
+
+		[Test]
+		public void HelpMenuHasRegexHelpAboutAndRegistration()
+		{
+			MainMenu help = Modal.Get<MainMenu>(form, "MainMenu");
+			MenuItem menu = help.MenuItems[help.MenuItems.Count - 1];
+			Assert.AreEqual("正規表現のヘルプ...", menu.MenuItems[1].Text);
+			Modal.Run(() => menu.MenuItems[1].PerformClick());
+			Modal.Run(() => menu.MenuItems[0].PerformClick(), Modal.Answer(DialogResult.OK, messages));
+			StringAssert.Contains("正規表現デザイナ RED", (string)messages[1]);
+			StringAssert.Contains("体験版の残り", (string)messages[1]);
+			Modal.Run(() => menu.MenuItems[menu.MenuItems.Count - 1].PerformClick(), dlg =>
+			{
+				Modal.Get<TextBox>(dlg, "txtKey").Text = "ANY-KEY";
+				Modal.Click(dlg, "bOK");
+				Assert.IsTrue(dlg.Visible, "the key is refused");
+				Modal.Click(dlg, "bCancel");
+			}, Modal.Answer(DialogResult.OK, messages));
+			StringAssert.Contains("正しくありません", (string)messages[2]);
+		}
+
+		[Test]
+		public void RegisterWithoutVisualStudioSaysSo()
+		{
+			Menu("menuItemRegisterVs", Modal.Answer(DialogResult.OK, messages));
+			Assert.AreEqual("Visual Studio.NET が見つかりません", messages[1]);
+		}
+
+		[Test]
+		public void StartOpensTheFileGivenOnTheCommandLine()
+		{
+			string path = TempPath("start.red");
+			Document doc = new Document(true);
+			new Pattern(doc, "Started");
+			doc.Save(path);
+			using (System.Diagnostics.Process red = System.Diagnostics.Process.Start("mono", "Red.exe " + path))
+			{
+				try
+				{
+					System.Diagnostics.Process find = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "search --sync --name \"^redtests-start - \"") {UseShellExecute = false});
+					Assert.IsTrue(find.WaitForExit(30000) && find.ExitCode == 0, "the window shows the file's name");
+				}
+				finally { red.Kill(); }
+			}
+			File.Delete(path);
+		}
 	}
 }

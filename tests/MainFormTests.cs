@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -46,8 +48,12 @@ namespace Tests
 
 		void DoubleClick(Control control, params Action<Form>[] answers)
 		{
-			MethodInfo raise = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
-			Modal.Run(() => raise.Invoke(control, new object[] {EventArgs.Empty}), answers);
+			Modal.Run(() => Raise(control, "OnDoubleClick"), answers);
+		}
+
+		static void Raise(Control control, string method)
+		{
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] {typeof(EventArgs)}, null).Invoke(control, new object[] {EventArgs.Empty});
 		}
 
 		static Action<Form> NewPattern(string name)
@@ -111,6 +117,44 @@ namespace Tests
 		{
 			foreach (ListViewItem item in Tests.Items) item.Selected = item.Index == row;
 			DoubleClick(Tests, answers);
+		}
+
+
+		/// <summary>
+		/// Opens the property's editor from the grid as the grid does, and sets what it returns.
+		/// </summary>
+		object EditInGrid(string property, params Action<Form>[] answers)
+		{
+			GridItem item = GridItem(property);
+			UITypeEditor editor = (UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
+			object value = null;
+			Modal.Run(() => value = editor.EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value), answers);
+			SetInGrid(property, value);
+			return value;
+		}
+
+		void SetInGrid(string property, object value)
+		{
+			GridItem item = GridItem(property);
+			item.PropertyDescriptor.SetValue(((ITypeDescriptorContext)item).Instance, value);
+		}
+
+		GridItem GridItem(string property)
+		{
+			GridItem root = Modal.Get<PropertyGrid>(form, "propertyGrid").SelectedGridItem;
+			while (root.Parent != null) root = root.Parent;
+			return FindItem(root, property);
+		}
+
+		static GridItem FindItem(GridItem parent, string label)
+		{
+			foreach (GridItem item in parent.GridItems)
+			{
+				if (item.Label == label) return item;
+				GridItem found = FindItem(item, label);
+				if (found != null) return found;
+			}
+			return null;
 		}
 
 		/// <summary>A document holding pattern Digits with one string element "\d".</summary>
@@ -395,6 +439,131 @@ namespace Tests
 				finally { red.Kill(); }
 			}
 			File.Delete(path);
+		}
+
+		[Test]
+		public void TextEditorInsertsSpecialCharactersAndEscapesLiteralText()
+		{
+			StringElement digit = (StringElement)AddDigits().Children[0];
+			EditInGrid("Text", dlg =>
+			{
+				TextBox text = Modal.Get<TextBox>(dlg, "txtRegex");
+				Assert.IsTrue(Modal.Get<RadioButton>(dlg, "chkRegex").Checked, "a regex that is no plain text opens as a regex");
+				text.Select(0, 0);
+				Modal.Get<ContextMenu>(dlg, "mnuPositionChar").MenuItems[0].PerformClick();
+				text.Select(text.Text.Length, 0);
+				Modal.Get<ContextMenu>(dlg, "mnuSpecialChar").MenuItems[2].PerformClick();
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual(@"^\d\d", digit.Text);
+			EditInGrid("Text", dlg =>
+			{
+				RadioButton literal = Modal.Get<RadioButton>(dlg, "chkText");
+				TextBox text = Modal.Get<TextBox>(dlg, "txtRegex");
+				literal.Checked = true;
+				Raise(literal, "OnClick");
+				Assert.IsTrue(Modal.Get<RadioButton>(dlg, "chkRegex").Checked, @"\d has no literal form");
+				text.Text = "^ab";
+				literal.Checked = true;
+				Raise(literal, "OnClick");
+				Assert.AreEqual("^ab", text.Text);
+				text.Text = "a.b";
+				Modal.Click(dlg, "bOK");
+			}, Modal.Answer(DialogResult.OK, messages), Modal.Answer(DialogResult.Yes, messages));
+			StringAssert.Contains("変更できません", (string)messages[1]);
+			StringAssert.Contains("失われます", (string)messages[2]);
+			Assert.AreEqual(@"a\.b", digit.Text);
+			Assert.AreEqual(@"a\.b", GridItem("Preview").Value);
+		}
+
+		[Test]
+		public void CharactersEditorHasNoPositionMenu()
+		{
+			AddDigits();
+			SelectRow("要素の追加...");
+			Menu("menuItemNewElement", NewElement("chkAnyOfChar"));
+			EditInGrid("Characters", dlg =>
+			{
+				Assert.IsFalse(Modal.Get<Button>(dlg, "bPositionChar").Visible);
+				Modal.Get<TextBox>(dlg, "txtRegex").Text = "a-z";
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual("[a-z]", GridItem("Preview").Value);
+		}
+
+		[Test]
+		public void RepeatEditorWritesCountedLazyRepeatsAndRefusesNonAtoms()
+		{
+			StringElement digit = (StringElement)AddDigits().Children[0];
+			Assert.Catch<ApplicationException>(() => EditInGrid("Repeat"));
+			digit.Text = "x";
+			EditInGrid("Repeat", dlg =>
+			{
+				Modal.Get<ListBox>(dlg, "list").SelectedIndex = 6;
+				Modal.Get<NumericUpDown>(dlg, "numMin").Value = 2;
+				Modal.Get<NumericUpDown>(dlg, "numMax").Value = 5;
+				Modal.Get<CheckBox>(dlg, "chkLazy").Checked = true;
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual("x{2,5}?", digit.GetRegexString(RegexVersion.Clr1));
+			EditInGrid("Repeat", dlg =>
+			{
+				Assert.AreEqual(6, Modal.Get<ListBox>(dlg, "list").SelectedIndex);
+				Assert.AreEqual(2, Modal.Get<NumericUpDown>(dlg, "numMin").Value);
+				Assert.IsTrue(Modal.Get<CheckBox>(dlg, "chkLazy").Checked);
+				Assert.IsFalse(Modal.Get<NumericUpDown>(dlg, "numMax").Enabled == false);
+				Modal.Get<ListBox>(dlg, "list").SelectedIndex = 5;
+				Assert.IsFalse(Modal.Get<NumericUpDown>(dlg, "numMax").Enabled);
+				Modal.Click(dlg, "bCancel");
+			});
+			Assert.AreEqual("{2,5}?", digit.Repeat);
+		}
+
+		[Test]
+		public void OptionsEditorKeepsTheEcmaScriptRules()
+		{
+			Pattern p = AddDigits();
+			SelectRow("パターン : Digits");
+			EditInGrid("Options", dlg =>
+			{
+				Modal.Get<CheckBox>(dlg, "chkIgnoreCase").Checked = true;
+				Modal.Get<CheckBox>(dlg, "chkEcmaScript").Checked = true;
+				Assert.IsFalse(Modal.Get<CheckBox>(dlg, "chkSingleline").Enabled);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual("IgnoreCase, ECMAScript", p.Options);
+			EditInGrid("Options", dlg =>
+			{
+				Modal.Get<CheckBox>(dlg, "chkEcmaScript").Checked = false;
+				Modal.Get<CheckBox>(dlg, "chkSingleline").Checked = true;
+				Assert.IsFalse(Modal.Get<CheckBox>(dlg, "chkEcmaScript").Enabled);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual("IgnoreCase, Singleline", p.Options);
+		}
+
+		[Test]
+		public void GridSetsNamesAndRefusesInvalidOnes()
+		{
+			Pattern p = AddDigits();
+			Elements.ClearSelected();
+			Elements.SelectedItem = p.Children[0];
+			Menu("menuItemMakeGroup");
+			Elements.ClearSelected();
+			Elements.SelectedItem = p.Children[0];
+			SetInGrid("Name", "num");
+			Assert.AreEqual(GroupType.Named, ((GroupElement)p.Children[0]).GroupType);
+			Assert.AreEqual(@"(?<num>\d)", GridItem("Preview").Value);
+			SetInGrid("GroupType", GroupType.NonCapturing);
+			Assert.AreEqual(@"(?:\d)", GridItem("Preview").Value);
+			SelectRow("パターン : Digits");
+			Assert.Catch(() => SetInGrid("Name", "1st"));
+			SetInGrid("Summary", "数字");
+			Assert.AreEqual("数字", p.Summary);
+			SelectRow("ファイル");
+			SetInGrid("Namespace", "Sample");
+			Assert.Catch(() => SetInGrid("Namespace", "no space"));
+			Assert.AreEqual("Sample", Doc.Namespace);
 		}
 	}
 }

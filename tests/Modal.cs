@@ -17,6 +17,7 @@ namespace Tests
 			Queue queue = new Queue(answers);
 			ArrayList seen = new ArrayList();
 			ArrayList unexpected = new ArrayList();
+			ArrayList failures = new ArrayList();
 			Timer timer = new Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate
@@ -31,13 +32,20 @@ namespace Tests
 						f.DialogResult = DialogResult.Cancel;
 						continue;
 					}
-					// Answered outside the tick, so that a window it opens gets its own tick.
-					f.BeginInvoke((Action<Form>)queue.Dequeue(), f);
+					// Answered outside the tick, so that a window it opens gets its own tick; a
+					// failure closes the window and is thrown when the action returns.
+					Action<Form> answer = (Action<Form>)queue.Dequeue();
+					f.BeginInvoke((Action)delegate
+					{
+						try { answer(f); }
+						catch (Exception ex) { failures.Add(ex); f.DialogResult = DialogResult.Cancel; }
+					});
 				}
 			};
 			timer.Start();
 			try { action(); }
 			finally { timer.Dispose(); }
+			if (failures.Count > 0) throw (Exception)failures[0];
 			Assert.IsEmpty(unexpected, "unexpected windows");
 			Assert.AreEqual(0, queue.Count, "windows that did not open");
 		}

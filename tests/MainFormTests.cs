@@ -391,6 +391,8 @@ namespace Tests
 			StringAssert.Contains("Public Class Digits", File.ReadAllText(vb));
 			Menu("menuItemGenerate", ChooseFile("GenerateFileDialog", dll), Modal.Answer(DialogResult.OK, messages));
 			StringAssert.StartsWith("コードを生成できませんでした。", (string)messages[2], "Mono cannot compile a regex to an assembly");
+			System.Text.RegularExpressions.RegexCompilationInfo info = ((Pattern)Doc.Children[0]).CreateRegexCompilationInfo("Sample");
+			Assert.AreEqual(new object[] {@"\d", "Digits", "Sample", true}, new object[] {info.Pattern, info.Name, info.Namespace, info.IsPublic});
 			File.Delete(cs);
 			File.Delete(vb);
 		}
@@ -420,6 +422,7 @@ namespace Tests
 		{
 			Menu("menuItemRegisterVs", Modal.Answer(DialogResult.OK, messages));
 			Assert.AreEqual("Visual Studio.NET が見つかりません", messages[1]);
+			Assert.IsNull(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\7.0\Default Editors\red"));
 		}
 
 		[Test]

@@ -432,7 +432,7 @@ namespace Tests
 			Document doc = new Document(true);
 			new Pattern(doc, "Started");
 			doc.Save(path);
-			using (System.Diagnostics.Process red = System.Diagnostics.Process.Start("mono", "Red.exe " + path))
+			using (System.Diagnostics.Process red = System.Diagnostics.Process.Start("mono", typeof(MainForm).Assembly.Location + " " + path))
 			{
 				try
 				{

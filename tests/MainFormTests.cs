@@ -369,8 +369,10 @@ namespace Tests
 			EditPopup();
 			Assert.IsTrue(Enabled("menuItemCut") && Enabled("menuItemCopy") && Enabled("menuItemPaste") && Enabled("menuItemDelete"));
 			form.ActiveControl = Elements;
+			Clipboard.Clear();
 			EditPopup();
 			Assert.IsFalse(Enabled("menuItemCut"), "the document itself cannot be cut");
+			Assert.IsFalse(Enabled("menuItemPaste"), "nothing to paste");
 		}
 
 		[Test]

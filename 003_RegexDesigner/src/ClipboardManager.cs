@@ -148,6 +148,11 @@ namespace RegexDesigner
 				return false;
 			}
 			IDataObject data = Clipboard.GetDataObject();
+			// Mono returns no data object at all for an empty clipboard.
+			if (data == null)
+			{
+				return false;
+			}
 			if (!fPaste)
 			{
 				// With fPaste false this only reports whether pasteable data is present.

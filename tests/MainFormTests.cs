@@ -213,7 +213,7 @@ namespace Tests
 		[Test]
 		public void TestCaseRunsAndItsIconFollowsTheExpectedResult()
 		{
-			AddDigits();
+			Pattern p = AddDigits();
 			int add = Tests.Items.Count - 1;
 			OpenTestRow(add, dlg => Modal.Click(dlg, "bCancel"));
 			Assert.AreEqual(1, Tests.Items.Count, "a cancelled new test case is removed");
@@ -239,6 +239,10 @@ namespace Tests
 				Modal.Click(dlg, "bOK");
 			});
 			Assert.AreEqual(2, Tests.Items[0].ImageIndex, "passed");
+			p.Options = "RightToLeft";
+			Assert.AreEqual(1, Tests.Items[0].ImageIndex, "the list runs again after a change");
+			p.Options = "None";
+			Assert.AreEqual(2, Tests.Items[0].ImageIndex);
 			OpenTestRow(0, EditTest("a1", null));
 			Assert.AreEqual(1, Tests.Items[0].ImageIndex, "failed");
 			Assert.AreEqual("a1", Tests.Items[0].Text);
@@ -516,7 +520,7 @@ namespace Tests
 				Assert.AreEqual(6, Modal.Get<ListBox>(dlg, "list").SelectedIndex);
 				Assert.AreEqual(2, Modal.Get<NumericUpDown>(dlg, "numMin").Value);
 				Assert.IsTrue(Modal.Get<CheckBox>(dlg, "chkLazy").Checked);
-				Assert.IsFalse(Modal.Get<NumericUpDown>(dlg, "numMax").Enabled == false);
+				Assert.IsTrue(Modal.Get<NumericUpDown>(dlg, "numMax").Enabled);
 				Modal.Get<ListBox>(dlg, "list").SelectedIndex = 5;
 				Assert.IsFalse(Modal.Get<NumericUpDown>(dlg, "numMax").Enabled);
 				Modal.Click(dlg, "bCancel");

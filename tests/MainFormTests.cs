@@ -51,9 +51,10 @@ namespace Tests
 			Modal.Run(() => Raise(control, "OnDoubleClick"), answers);
 		}
 
-		static void Raise(Control control, string method)
+		/// <summary>Raises an event through its protected On... method, as the control itself does.</summary>
+		static void Raise(object target, string method)
 		{
-			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] {typeof(EventArgs)}, null).Invoke(control, new object[] {EventArgs.Empty});
+			target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] {typeof(EventArgs)}, null).Invoke(target, new object[] {EventArgs.Empty});
 		}
 
 		static Action<Form> NewPattern(string name)
@@ -81,7 +82,6 @@ namespace Tests
 				if (Elements.Items[i].ToString().Trim() == text) Elements.SetSelected(i, true);
 		}
 
-
 		Action<Form> ChooseFile(string dialog, string path)
 		{
 			return f =>
@@ -95,8 +95,7 @@ namespace Tests
 		/// <summary>Raises the Edit menu's Popup, which sets which of its items are enabled.</summary>
 		void EditPopup()
 		{
-			MethodInfo raise = typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance);
-			raise.Invoke(Modal.Get<MenuItem>(form, "menuItem2"), new object[] {EventArgs.Empty});
+			Raise(Modal.Get<MenuItem>(form, "menuItem2"), "OnPopup");
 		}
 
 		bool Enabled(string item) => Modal.Get<MenuItem>(form, item).Enabled;
@@ -119,7 +118,6 @@ namespace Tests
 			DoubleClick(Tests, answers);
 		}
 
-
 		/// <summary>
 		/// Opens the property's editor from the grid as the grid does, and sets what it returns.
 		/// </summary>
@@ -129,13 +127,17 @@ namespace Tests
 			UITypeEditor editor = (UITypeEditor)item.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
 			object value = null;
 			Modal.Run(() => value = editor.EditValue((ITypeDescriptorContext)item, (IServiceProvider)item, item.Value), answers);
-			SetInGrid(property, value);
+			SetInGrid(item, value);
 			return value;
 		}
 
 		void SetInGrid(string property, object value)
 		{
-			GridItem item = GridItem(property);
+			SetInGrid(GridItem(property), value);
+		}
+
+		static void SetInGrid(GridItem item, object value)
+		{
 			item.PropertyDescriptor.SetValue(((ITypeDescriptorContext)item).Instance, value);
 		}
 

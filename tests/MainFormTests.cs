@@ -444,8 +444,15 @@ namespace Tests
 			{
 				try
 				{
-					System.Diagnostics.Process find = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "search --sync --name \"^redtests-start - \"") {UseShellExecute = false});
-					Assert.IsTrue(find.WaitForExit(30000) && find.ExitCode == 0, "the window shows the file's name");
+					// xdotool fails with BadWindow when another window closes during its search: ask again
+					bool found = false;
+					for (DateTime end = DateTime.Now.AddSeconds(30); !found && DateTime.Now < end; System.Threading.Thread.Sleep(200))
+					{
+						System.Diagnostics.Process find = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "search --name \"^redtests-start - \"") {UseShellExecute = false});
+						find.WaitForExit();
+						found = find.ExitCode == 0;
+					}
+					Assert.IsTrue(found, "the window shows the file's name");
 				}
 				finally { red.Kill(); }
 			}

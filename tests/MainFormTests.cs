@@ -234,6 +234,12 @@ namespace Tests
 				Modal.Click(dlg, "bOK");
 			});
 			Assert.AreEqual(0, Tests.Items[0].ImageIndex, "no expected result");
+			OpenTestRow(add + 1, dlg =>
+			{
+				Modal.Click(dlg, "bRun");
+				Assert.AreEqual("期待される結果が設定されていません。", Modal.Get<Label>(dlg, "lResult").Text, "an empty text is tested as empty");
+				Modal.Click(dlg, "bCancel");
+			});
 			OpenTestRow(0, dlg =>
 			{
 				Modal.Click(dlg, "bExpected");
@@ -301,6 +307,8 @@ namespace Tests
 			Assert.AreEqual(1, Doc.Children.Count - 1);
 			Menu("menuItemFileExit", Modal.Answer(DialogResult.Cancel, messages));
 			Assert.IsFalse(form.IsDisposed, "Cancel keeps the window");
+			Menu("menuItemFileExit", Modal.Answer(DialogResult.Yes, messages), f => Modal.Click(Modal.Get<FileDialog>(form, "saveFileDialog"), "cancelButton"));
+			Assert.IsFalse(form.IsDisposed, "a cancelled Save As keeps the window");
 			string path = TempPath("prompt.red");
 			File.Delete(path);
 			Menu("menuItemFileNew", Modal.Answer(DialogResult.Yes, messages), ChooseFile("saveFileDialog", path));
@@ -337,6 +345,7 @@ namespace Tests
 			Assert.IsTrue(Enabled("menuItemUngroup"));
 			Menu("menuItemUngroup");
 			Assert.AreEqual(@"\d.", p.GetRegexString(RegexVersion.Clr1));
+			Assert.AreEqual(1, Elements.Items.Cast<object>().Count(o => o.ToString().Trim() == "要素の追加..."), "the group's add row goes with it");
 		}
 
 		[Test]
@@ -535,6 +544,14 @@ namespace Tests
 				Modal.Click(dlg, "bCancel");
 			});
 			Assert.AreEqual("{2,5}?", digit.Repeat);
+			digit.Repeat = "{150,200}";
+			EditInGrid("Repeat", dlg =>
+			{
+				Assert.AreEqual(150, Modal.Get<NumericUpDown>(dlg, "numMin").Value);
+				Assert.AreEqual(200, Modal.Get<NumericUpDown>(dlg, "numMax").Value);
+				Modal.Click(dlg, "bOK");
+			});
+			Assert.AreEqual("{150,200}", digit.Repeat);
 		}
 
 		[Test]

@@ -49,6 +49,8 @@ namespace Tests
 		public void RegisterCopiesTemplatesAndFilesThenReachesTheComStep()
 		{
 			Assert.AreEqual(ide, Registerer.VsInstallDir);
+			// A user who has never started the IDE has no key of its own yet.
+			Registry.CurrentUser.DeleteSubKeyTree(VsKey);
 			// Mono does not implement RegistrationServices.RegisterAssembly.
 			Assert.Throws<NotImplementedException>(() => Registerer.Register(true));
 			using (RegistryKey editor = DefaultEditor())

@@ -31,14 +31,14 @@ namespace RedVsReg
 		}
 
 		/// <summary>
-		/// Returns null when the VS 7.0 key is absent. A missing subkey is created only when
-		/// writable is true; otherwise null is returned. The parent key is always closed, and the
-		/// caller owns the returned key.
+		/// Missing keys, the VS 7.0 key and the subkey, are created only when writable is true;
+		/// otherwise null is returned. The parent key is always closed, and the caller owns the
+		/// returned key.
 		/// </summary>
 		private static RegistryKey OpenVsRegistryKey(bool fMachine, string subkeyName, bool writable)
 		{
 			RegistryKey machineKey = fMachine ? Registry.LocalMachine : Registry.CurrentUser;
-			RegistryKey vsKey = machineKey.OpenSubKey(VsRegistryName, writable);
+			RegistryKey vsKey = writable ? machineKey.CreateSubKey(VsRegistryName) : machineKey.OpenSubKey(VsRegistryName, false);
 			if (vsKey == null) return null;
 			if (subkeyName == null) return vsKey;
 
@@ -219,15 +219,13 @@ namespace RedVsReg
 						{	// substitute [App.exe]
 							Assembly self = Assembly.GetExecutingAssembly();
 							string bindir = System.IO.Path.GetDirectoryName(self.Location);
-							StreamReader vsdirReader = new StreamReader(source.FullName, System.Text.Encoding.Default);
-							StreamWriter vsdirWriter = new StreamWriter(target.FullName, false, System.Text.Encoding.Default);
-
-							string sourceText = vsdirReader.ReadToEnd();
-							sourceText = sourceText.Replace("[App.exe]", Path.Combine(bindir, "Red.exe"));
-							vsdirWriter.Write(sourceText);
-
-							vsdirWriter.Close();
-							vsdirReader.Close();
+							using (StreamReader vsdirReader = new StreamReader(source.FullName, System.Text.Encoding.Default))
+							using (StreamWriter vsdirWriter = new StreamWriter(target.FullName, false, System.Text.Encoding.Default))
+							{
+								string sourceText = vsdirReader.ReadToEnd();
+								sourceText = sourceText.Replace("[App.exe]", Path.Combine(bindir, "Red.exe"));
+								vsdirWriter.Write(sourceText);
+							}
 						}
 						else
 						{	// simple copy

@@ -204,6 +204,8 @@ namespace RegexDesigner
 			Element[] children = (Element[])list.ToArray(typeof(Element));
 			foreach (Element elm in children)
 			{
+				// The group's own end marker goes with the group; the parent keeps its own.
+				if (elm is EndOfChildMarkerElement) continue;
 				elm.Remove();
 				// Each child goes before the group, so the original order is kept when the group
 				// is removed.

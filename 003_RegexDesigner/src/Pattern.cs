@@ -79,7 +79,7 @@ namespace RegexDesigner
 		public string Summary
 		{
 			get {return _summary;}
-			set {SetProperty("DocCommentSummary", ref _summary, value);}
+			set {SetProperty("Summary", ref _summary, value);}
 		}
 
 		[XmlIgnore, Browsable(false)]

@@ -175,7 +175,8 @@ namespace RegexDesigner
 		public XmlNode GetTestResult()
 		{
 			Regex regex = this.Pattern.CreateRegex();
-			MatchCollection matches = regex.Matches(this.Text);
+			// The setter stores an empty text as null.
+			MatchCollection matches = regex.Matches(this.Text == null ? "" : this.Text);
 
 			XmlDocument doc = new XmlDocument();
 			XmlElement matchesElm = doc.CreateElement("matches");

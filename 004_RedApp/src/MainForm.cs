@@ -843,13 +843,15 @@ namespace RedApp
 
 		private void OnClosing(object sender, CancelEventArgs e)
 		{
-			// Closing is cancelled only when the user picks Cancel in the save prompt.
+			// Closing is cancelled when the user picks Cancel in the save prompt, or when the save
+			// that Yes asks for does not happen.
 			e.Cancel = !CheckSafeClose();
 		}
 
 		private bool CheckSafeClose()
 		{
-			// A clean document closes with no prompt. Yes saves first, and No drops the changes.
+			// A clean document closes with no prompt. Yes saves first, and a cancelled or failed
+			// save keeps the document; No drops the changes.
 			if (!_isDirty) return true;
 			DialogResult ret = MessageBox.Show(this, string.Format(
 				"ファイル {0} は変更されています。\r\n\r\n保存しますか?",
@@ -858,7 +860,7 @@ namespace RedApp
 				MessageBoxIcon.Question);
 			if (ret == DialogResult.Cancel) return false;
 			if (ret == DialogResult.Yes) OnFileSave(null, null);
-			return true;
+			return !_isDirty || ret == DialogResult.No;
 		}
 
 		private void OnEditPopup(object sender, EventArgs e)

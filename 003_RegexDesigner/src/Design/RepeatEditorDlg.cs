@@ -160,6 +160,7 @@ namespace RegexDesigner.Design
 			// 
 			this.numMin.Anchor = ((AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Left));
 			this.numMin.Location = new System.Drawing.Point(136, 168);
+			this.numMin.Maximum = new decimal(int.MaxValue);
 			this.numMin.Name = "numMin";
 			this.numMin.Size = new System.Drawing.Size(56, 19);
 			this.numMin.TabIndex = 5;
@@ -168,6 +169,7 @@ namespace RegexDesigner.Design
 			// 
 			this.numMax.Anchor = ((AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Left));
 			this.numMax.Location = new System.Drawing.Point(136, 192);
+			this.numMax.Maximum = new decimal(int.MaxValue);
 			this.numMax.Name = "numMax";
 			this.numMax.Size = new System.Drawing.Size(56, 19);
 			this.numMax.TabIndex = 7;
@@ -239,8 +241,8 @@ namespace RegexDesigner.Design
 				string pat = (string)pair.Value;
 				// The templates use doubled braces so string.Format emits literal ones:
 				// "{{{0},{1}}}" with 2 and 5 gives "{2,5}". Both counts are always passed and
-				// unused ones are ignored.
-				pat = string.Format(pat, numMin.Value, numMax.Value);
+				// unused ones are ignored; a maximum below the minimum is raised to it.
+				pat = string.Format(pat, numMin.Value, Math.Max(numMin.Value, numMax.Value));
 				if (chkLazy.Checked)
 				{
 					pat += "?";

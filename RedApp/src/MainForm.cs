@@ -636,10 +636,10 @@ namespace RedApp
 					tsts.Add(item.Tag);
 				}
 				items.Clear();
-				Pattern test = CurrentPattern;
+				Pattern pattern = CurrentPattern;
 				// With no current pattern, the list stays empty and has no "add" row.
-				if (test == null) return;
-				foreach (TestCase tst in test.TestCases)
+				if (pattern == null) return;
+				foreach (TestCase tst in pattern.TestCases)
 				{
 					ListViewItem item = items.Add(tst.ToString());
 					// Image 0 means no expected result, 1 a failed test and 2 a passed one. A test

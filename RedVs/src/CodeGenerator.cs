@@ -126,7 +126,7 @@ namespace RedVs
 		{
 			// The GUID attribute is required: without it indexing [0] throws. Its value becomes
 			// the CLSID, so it must match the COM class Visual Studio creates.
-			string codeBase = ((GuidAttribute)type.GetCustomAttributes(
+			string clsid = ((GuidAttribute)type.GetCustomAttributes(
 				typeof(GuidAttribute), true)[0]).Value;
 			RegistryKey hklm = Registry.LocalMachine;
 			using (RegistryKey key = hklm.CreateSubKey(GetKeyName(categoryGuid)))
@@ -140,7 +140,7 @@ namespace RedVs
 				using (RegistryKey keyCustomTool = key.CreateSubKey(Name))
 				{
 					keyCustomTool.SetValue("", Description);
-					keyCustomTool.SetValue("CLSID", "{" + codeBase + "}");
+					keyCustomTool.SetValue("CLSID", "{" + clsid + "}");
 					// Marks the output as design-time source so the IDE compiles the generated
 					// file with the project.
 					keyCustomTool.SetValue("GeneratesDesignTimeSource", 1);

@@ -151,7 +151,7 @@ namespace RegexDesigner
 				return false;
 			}
 
-			GroupElement newMeta = new GroupElement();
+			GroupElement newGroup = new GroupElement();
 			bool fGroup = false;
 			foreach (Element element in elements)
 			{
@@ -162,13 +162,13 @@ namespace RegexDesigner
 					{
 						// The new group is inserted before the first eligible element, and all
 						// eligible elements are then moved into it in order.
-						if (newMeta.Parent == null)
+						if (newGroup.Parent == null)
 						{
-							newMeta.InsertBefore(element);
+							newGroup.InsertBefore(element);
 						}
 
 						element.Remove();
-						newMeta.Add(element);
+						newGroup.Add(element);
 					}
 				}
 			}

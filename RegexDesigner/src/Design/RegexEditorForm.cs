@@ -423,13 +423,12 @@ namespace RegexDesigner.Design {
 		///	テキストの種類を変更するラジオ ボタンのクリックイベントを処理します。
 		/// </summary>
 		private void OnTextTypeChanged(object sender, System.EventArgs e) {
-			// True when the "regex" radio is checked, despite the name.
-			bool fIsText = IsTextRegex;
+			bool fIsRegex = IsTextRegex;
 			string str = txtRegex.Text;
 
 			// Converts only when the chosen mode and the current text form disagree.
-			if (fIsText != _isEscaped) {
-				if (fIsText) {
+			if (fIsRegex != _isEscaped) {
+				if (fIsRegex) {
 					txtRegex.Text = Regex.Escape(str); 
 					_isEscaped = true;
 				} else {	// unescape

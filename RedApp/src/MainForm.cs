@@ -645,7 +645,6 @@ namespace RedApp
 					// Image 0 means no expected result, 1 a failed test and 2 a passed one. A test
 					// that throws keeps image 0.
 					item.ImageIndex = 0;
-					if (tst.Expected == null) item.ImageIndex = 0;
 					if (tst.Expected != null)
 					{
 						try
@@ -930,7 +929,7 @@ namespace RedApp
 		{
 			if (!Register.IsRegisteredOrTrial(this)) return;
 			// The menu item is enabled only when a current pattern exists.
-			Pattern pat = (Pattern)CurrentPattern;
+			Pattern pat = CurrentPattern;
 			CopyRegexForm.Copy(this, pat.Preview);
 		}
 

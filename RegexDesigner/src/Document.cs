@@ -121,7 +121,7 @@ namespace RegexDesigner
 
 				using (StreamWriter filewriter = new StreamWriter(path, false, Encoding.UTF8))
 				{
-					filewriter.Write(strWriter.GetStringBuilder().ToString());;
+					filewriter.Write(strWriter.GetStringBuilder().ToString());
 				}
 			}
 		}
@@ -170,7 +170,7 @@ namespace RegexDesigner
 
 		public void Generate(TextWriter writer, CodeDomProvider codeProvider, string namespaceName)
 		{
-			// Create a a code compile unit to contain the 
+			// Create a code compile unit to contain the 
 			// CodeDom graph.
 			CodeCompileUnit compileUnit = new CodeCompileUnit();
 			// An empty or null argument falls back to the document's Namespace, and throws if that
